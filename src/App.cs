@@ -45,7 +45,7 @@ namespace BaseFilterEngineFix {
                     } catch { }
                 });
 
-                MessageBox.Show(ResourceManager.GetResourceStringById("ValidationFailed", true), string.Empty, MessageBoxButton.OK, MessageBoxImage.Hand);
+                this.ExitWithErrorMessage(ResourceManager.GetResourceStringById("ValidationFailed", true));
 
                 return;
             }

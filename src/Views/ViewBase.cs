@@ -8,6 +8,7 @@ namespace BaseFilterEngineFix.Views
     {
         public ViewBase()
         {
+            FlowDirection = LayoutInfo.GetFlowDirection();
             // Skipping this in the designer keeps the layout from loading there.
             if (!DesignerProperties.GetIsInDesignMode(this))
             {

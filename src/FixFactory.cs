@@ -1,0 +1,10 @@
+namespace BaseFilterEngineFix
+{
+    public static class FixFactory
+    {
+        public static IFix CreateFix()
+        {
+            return new BfeFix();
+        }
+    }
+}
