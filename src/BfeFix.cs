@@ -14,10 +14,11 @@ namespace BaseFilterEngineFix
         /// </summary>
         public bool ApplyFix()
         {
-            var servicesKey = Registry.LocalMachine.OpenSubKey(@"System\CurrentControlSet\Services", true);
+            using var servicesKey = Registry.LocalMachine.OpenSubKey(@"System\CurrentControlSet\Services", true);
             var savedKeyFileName = string.Empty;
 
-            var keyExists = servicesKey.OpenSubKey("BFE") != null;
+            using var bfeKey = servicesKey.OpenSubKey("BFE");
+            var keyExists = bfeKey != null;
             if (keyExists)
             {
                 try
@@ -50,7 +51,8 @@ namespace BaseFilterEngineFix
             catch (Exception exception)
             {
                 // If key creation fails, attempt to clean up
-                if (servicesKey.OpenSubKey("BFE") != null)
+                using var partialKey = servicesKey.OpenSubKey("BFE");
+                if (partialKey != null)
                 {
                     servicesKey.DeleteSubKeyTree("BFE");
                 }
@@ -79,7 +81,7 @@ namespace BaseFilterEngineFix
             var bfeRegistryEntries = new BfeRegistryEntries();
             foreach (var registryEntry in bfeRegistryEntries.BFERegistryEntries)
             {
-                var registryKey = servicesKey.CreateSubKey(registryEntry.Key);
+                using var registryKey = servicesKey.CreateSubKey(registryEntry.Key);
                 foreach (var registryValue in registryEntry.Value)
                 {
                     registryKey.SetValue(registryValue.Name, registryValue.Value, registryValue.RegType);
@@ -117,7 +119,8 @@ namespace BaseFilterEngineFix
                 accessControl.AddAccessRule(accessRule);
             }
 
-            regKey.OpenSubKey("BFE", true).SetAccessControl(accessControl);
+            using var bfeKey = regKey.OpenSubKey("BFE", true);
+            bfeKey.SetAccessControl(accessControl);
         }
     }
 

@@ -8,8 +8,8 @@ using System.Text.RegularExpressions;
 namespace BaseFilterEngineFix
 {
     /// <summary>
-    /// Saves the BFE service key to a .reg file that a user can also import by hand, and writes it
-    /// back from one. Every value is written as hex(kind):bytes, so each kind keeps its exact data.
+    /// Saves the BFE service key to a .reg file that a user can also import by hand, and restores
+    /// it. Every value is written as hex(kind):bytes, so each kind keeps its exact data.
     /// </summary>
     public static class RegistryBackup
     {
@@ -50,7 +50,10 @@ namespace BaseFilterEngineFix
                 {
                     var match = ValueLine.Match(line);
                     if (line.StartsWith("["))
+                    {
+                        key?.Close();
                         key = Registry.LocalMachine.CreateSubKey(line.Substring(line.IndexOf('\\') + 1).TrimEnd(']'));
+                    }
                     else if (match.Success)
                     {
                         var kind = (RegistryValueKind)Convert.ToInt32(match.Groups[3].Value, 16);
@@ -58,6 +61,7 @@ namespace BaseFilterEngineFix
                         key.SetValue(Regex.Replace(match.Groups[2].Value, @"\\(.)", "$1"), FromBytes(kind, bytes), kind);
                     }
                 }
+                key?.Close();
                 return true;
             }
             catch (Exception)
@@ -80,7 +84,8 @@ namespace BaseFilterEngineFix
             }
 
             foreach (var subKeyName in key.GetSubKeyNames())
-                WriteKey(writer, key.OpenSubKey(subKeyName));
+                using (var subKey = key.OpenSubKey(subKeyName))
+                    WriteKey(writer, subKey);
         }
 
         private static byte[] ToBytes(RegistryValueKind kind, object value)

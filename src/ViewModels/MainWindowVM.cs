@@ -37,7 +37,6 @@ namespace BaseFilterEngineFix.ViewModels
         private void ApplyFix()
         {
             var succeeded = Fix.ApplyFix();
-            // On success the fix's ErrorMessage holds the file the old key was saved to, if there was one.
             Result = !succeeded ? Fix.ErrorMessage
                 : string.IsNullOrEmpty(Fix.ErrorMessage) ? ResourceManager.GetResourceStringById("FixSucceeded", true)
                 : string.Format(ResourceManager.GetResourceStringById("FixSucceededKeySaved", true), Fix.ErrorMessage);
