@@ -136,10 +136,5 @@ namespace BaseFilterEngineFix
         public string Name { get; set; }
         public RegistryValueKind RegType { get; set; }
         public object Value { get; set; }
-
-        private RegEntry()
-        {
-            ;
-        }
     }
 }
