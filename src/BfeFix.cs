@@ -96,9 +96,9 @@ namespace BaseFilterEngineFix
         /// Rules are built from the ACL read from the Services key, then written onto the BFE
         /// subkey, so BFE gets the parent's rules plus the added ones.
         /// </summary>
-        private void SetKeySecurity(RegistryKey regKey)
+        private void SetKeySecurity(RegistryKey servicesKey)
         {
-            var accessControl = regKey.GetAccessControl();
+            var accessControl = servicesKey.GetAccessControl();
             foreach (var item in BfeSecurityPermissions.Permissions)
             {
                 System.Security.Principal.SecurityIdentifier securityIdentifier;
@@ -119,7 +119,7 @@ namespace BaseFilterEngineFix
                 accessControl.AddAccessRule(accessRule);
             }
 
-            using var bfeKey = regKey.OpenSubKey("BFE", true);
+            using var bfeKey = servicesKey.OpenSubKey("BFE", true);
             bfeKey.SetAccessControl(accessControl);
         }
     }
