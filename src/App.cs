@@ -2,14 +2,11 @@
 
 namespace BaseFilterEngineFix {
     using System;
-    using System.Diagnostics;
     using System.Windows;
-    using System.Windows.Media.Animation;
     using System.Threading;
     using BaseFilterEngineFix.Telemetry;
     using BaseFilterEngineFix.Views;
     using BaseFilterEngineFix.ViewModels;
-    using System.Windows.Threading;
     
     
     /// <summary>
