@@ -17,8 +17,7 @@ namespace BaseFilterEngineFix
             using var servicesKey = Registry.LocalMachine.OpenSubKey(@"System\CurrentControlSet\Services", true);
             var savedKeyFileName = string.Empty;
 
-            using var bfeKey = servicesKey.OpenSubKey("BFE");
-            var keyExists = bfeKey != null;
+            var keyExists = BfeKeyExists(servicesKey);
             if (keyExists)
             {
                 try
@@ -51,8 +50,7 @@ namespace BaseFilterEngineFix
             catch (Exception exception)
             {
                 // If key creation fails, attempt to clean up
-                using var partialKey = servicesKey.OpenSubKey("BFE");
-                if (partialKey != null)
+                if (BfeKeyExists(servicesKey))
                 {
                     servicesKey.DeleteSubKeyTree("BFE");
                 }
@@ -70,6 +68,12 @@ namespace BaseFilterEngineFix
 
                 return false;
             }
+        }
+
+        private static bool BfeKeyExists(RegistryKey servicesKey)
+        {
+            using var bfeKey = servicesKey.OpenSubKey("BFE");
+            return bfeKey != null;
         }
 
         /// <summary>
